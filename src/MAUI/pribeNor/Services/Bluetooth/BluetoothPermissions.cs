@@ -1,0 +1,18 @@
+using Microsoft.Maui.ApplicationModel;
+using System.Threading.Tasks;
+
+namespace pribeNor.Services.Bluetooth
+{
+    public class BluetoothPermissions
+    {
+        public static async Task<bool> PermissionsGrantedAsync()
+        {
+            var status = await Permissions.CheckStatusAsync<Permissions.LocationWhenInUse>();
+
+            if (status != PermissionStatus.Granted)
+                status = await Permissions.RequestAsync<Permissions.LocationWhenInUse>();
+
+            return status == PermissionStatus.Granted;
+        }
+    }
+}

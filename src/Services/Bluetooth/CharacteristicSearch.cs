@@ -1,0 +1,12 @@
+using pribeNor.Models;
+using Microsoft.Maui.ApplicationModel;
+
+namespace pribeNor.Services.Bluetooth
+{
+    class CharacteristicSearch
+    {
+       
+
+
+    }
+}

@@ -1,0 +1,25 @@
+using System.Net.Http;
+using System.Net.Http.Json;
+using Microsoft.Maui.Storage;
+using Newtonsoft.Json;
+using System.Net.Http.Headers;
+using pribeNor.Models;
+
+namespace pribeNor.Services.HTTP
+{
+    public class MeterData
+    {
+        public string DeviceId { get; set; }
+        public int meterStart { get; set; }
+        public int meterStop { get; set; }
+        public double MeterValuesDifference { get; set; }
+    }
+    public class DeviceInfo
+    {
+        public string Id { get; set; }
+        public string Name { get; set; }
+        public string CustomerId { get; set; }
+        public bool? Active { get; set; }
+
+    }
+}

@@ -1,0 +1,7 @@
+namespace pribeNor.Services.WifiInterfaces
+{
+    public interface IWifiConnector
+    {
+        Task<bool> ConnectToWifiNetwork(string ssid, string password);
+    }
+}

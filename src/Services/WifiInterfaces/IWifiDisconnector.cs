@@ -1,0 +1,8 @@
+namespace pribeNor.Services.WifiInterfaces
+{
+    public interface IWifiDisconnector
+    {
+
+        bool DisconnectWifiNetwork(string ssid);
+    }
+}

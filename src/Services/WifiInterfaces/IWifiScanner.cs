@@ -1,0 +1,7 @@
+namespace pribeNor.Services.WifiInterfaces
+{
+    public interface IWifiScanner
+    {
+        Task<List<string>> ScanWifiNetworks();
+    }
+}

@@ -1,0 +1,64 @@
+using pribeNor.Services.HTTP;
+using pribeNor.Models;
+
+namespace pribeNor.Views.Authorization;
+
+public partial class LoginPage : ContentPage
+{
+    HTTPService httpService = new HTTPService();
+
+    public LoginPage()
+	{
+		InitializeComponent();
+        OnAppearing();
+    }
+
+    protected void OnAppearing()
+    {
+        base.OnAppearing();
+
+        if (UserModel.Username != "" && UserModel.Username != null)
+        {
+            UsernameEntry.Text = UserModel.Username;
+        }
+        if (UserModel.Password != "" && UserModel.Password != null)
+        {
+            PasswordEntry.Text = UserModel.Password;
+        }
+    }
+
+    async void LoginClicked(object sender, EventArgs e)
+    {
+        try
+        {
+            UserModel.Username = UsernameEntry.Text.Trim();
+            UserModel.Password = PasswordEntry.Text.Trim();
+
+            bool res = await httpService.Login();
+
+            if(res)
+            {
+                UserModel.IsAuthenticated = true;
+                
+                AppShell appShell = new AppShell();
+                appShell.UpdateLabel();
+
+                await Shell.Current.GoToAsync($"//{nameof(MainPage)}");
+            }
+            else
+            {
+                UserModel.Username = "";
+                UserModel.Password = "";
+                await DisplayAlert("Not autorized", "Your credentials where incorrect", "OKAY");
+            }
+        }
+        catch (Exception)
+        {
+        }
+    }
+
+    async void RegisterClicked(object sender, EventArgs e)
+    {
+        await DisplayAlert("Not Implemented", "", "OKAY");
+    }
+}

@@ -1,0 +1,9 @@
+namespace pribeNor.Views.Engineer.WIFI;
+
+public partial class WiFiHomepage : ContentPage
+{
+	public WiFiHomepage()
+	{
+		InitializeComponent();
+	}
+}

@@ -1,0 +1,19 @@
+#pragma warning disable 1591
+
+namespace pribeNor {
+	public partial class Resource {
+		
+		public partial class Color
+		{
+			
+			static Color()
+			{
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Color()
+			{
+			}
+		}
+	}
+}
