@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using pribeNor.Services.MQTTService;
 
 namespace pribeNor
 {

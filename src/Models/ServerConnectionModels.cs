@@ -13,14 +13,39 @@ namespace pribeNor.Models
         private const string scope = "";
         private const string tenantId = "";
         private const string customerId = "";
+        private const string teltenoruhttpwport = "http://203.0.113.10:8080";
+        private const string evThing = "cloud.charging-platform.example";
 
         public string MQTTUsername = "mqttuser";
         public string MQTTPassword = "<MQTT_PASSWORD>";
         public string telteNorU = "203.0.113.10";
         public string telteNorUwPort = "203.0.113.10:8080";
         public string telteNorUhttp = "http://203.0.113.10/";
-        public string telteNorUhttpwPort = "http://203.0.113.10:8080";
-        public string EvThing = "cloud.charging-platform.example";
+
+        // Read from Preferences so a run can point the app at another machine
+        public string telteNorUhttpwPort
+        {
+            get
+            {
+                return Microsoft.Maui.Storage.Preferences.Get(nameof(telteNorUhttpwPort), ServerConnectionModels.teltenoruhttpwport);
+            }
+            set
+            {
+                Microsoft.Maui.Storage.Preferences.Set(nameof(telteNorUhttpwPort), value);
+            }
+        }
+
+        public string EvThing
+        {
+            get
+            {
+                return Microsoft.Maui.Storage.Preferences.Get(nameof(EvThing), ServerConnectionModels.evThing);
+            }
+            set
+            {
+                Microsoft.Maui.Storage.Preferences.Set(nameof(EvThing), value);
+            }
+        }
 
         //Preferences
         public static string JWTToken

@@ -22,4 +22,21 @@ namespace pribeNor.Services.HTTP
         public bool? Active { get; set; }
 
     }
+
+    // The latest transaction on a charger port, as telteNorU gives it
+    public class LatestTransaction
+    {
+        public int id { get; set; }
+        public int transactionId { get; set; }
+    }
+
+    // One transaction's figures, as telteNorU gives them (whCharged holds kWh)
+    public class TransactionInfo
+    {
+        public string deviceName { get; set; }
+        public string chargingDuration { get; set; }
+        public string pricePerKwh { get; set; }
+        public string whCharged { get; set; }
+        public string totalCost { get; set; }
+    }
 }

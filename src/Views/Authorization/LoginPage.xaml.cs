@@ -40,10 +40,10 @@ public partial class LoginPage : ContentPage
             {
                 UserModel.IsAuthenticated = true;
                 
-                AppShell appShell = new AppShell();
+                AppShell appShell = (AppShell)Shell.Current;
                 appShell.UpdateLabel();
 
-                await Shell.Current.GoToAsync($"//{nameof(MainPage)}");
+                await Shell.Current.GoToAsync($"//MainPage");
             }
             else
             {

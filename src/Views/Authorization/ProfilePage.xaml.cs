@@ -71,7 +71,7 @@ public partial class ProfilePage : ContentPage
         {
             Models.UserModel.Logout();
             UpdateLabels();
-            AppShell appShell = new AppShell();
+            AppShell appShell = (AppShell)Shell.Current;
             appShell.UpdateLabel();
             await Shell.Current.GoToAsync($"//MainPage");
 

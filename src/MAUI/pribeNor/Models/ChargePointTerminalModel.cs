@@ -12,6 +12,8 @@ namespace pribeNor.Models
         private const string port2Status = "";
         private const string usecloud = "";
         private const string wssteering = "";
+        private const string porttransactionid1 = "connector1transactionId";
+        private const string porttransactionid2 = "connector2transactionId";
 
 
         public static string MQTTConnection
@@ -95,6 +97,30 @@ namespace pribeNor.Models
             set
             {
                 Microsoft.Maui.Storage.Preferences.Set(nameof(WSSteering), value);
+            }
+        }
+
+        public static string PortTransactionId1
+        {
+            get
+            {
+                return Microsoft.Maui.Storage.Preferences.Get(nameof(PortTransactionId1), ChargePointTerminalModel.porttransactionid1);
+            }
+            set
+            {
+                Microsoft.Maui.Storage.Preferences.Set(nameof(PortTransactionId1), value);
+            }
+        }
+
+        public static string PortTransactionId2
+        {
+            get
+            {
+                return Microsoft.Maui.Storage.Preferences.Get(nameof(PortTransactionId2), ChargePointTerminalModel.porttransactionid2);
+            }
+            set
+            {
+                Microsoft.Maui.Storage.Preferences.Set(nameof(PortTransactionId2), value);
             }
         }
 

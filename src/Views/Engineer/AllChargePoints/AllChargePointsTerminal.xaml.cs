@@ -3,7 +3,6 @@ using System.Text.Json;
 using CommunityToolkit.Mvvm.Messaging;
 using pribeNor.Models;
 using pribeNor.Services.HTTP;
-using pribeNor.ViewModels.ChargepointTerminalViewModel;
 
 namespace pribeNor.Views.Engineer.AllChargePoints;
 
@@ -39,6 +38,32 @@ public partial class AllChargePointsTerminal : ContentPage
 
     public void UpdateSubscription(Object sender, PropertyChangedEventArgs e)
     {
+    }
+
+    // Find the device of this terminal (its path is the Title) among the tenant's devices
+    private async void ConfigureSerial()
+    {
+        try
+        {
+            foreach (DeviceInfo info in await httpService.GetAllDevices("DeviceNames"))
+            {
+                if (info.Name == Title)
+                {
+                    device = info;
+                    DeviceName.Text = info.Name;
+                    break;
+                }
+            }
+        }
+        catch (Exception)
+        {
+        }
+    }
+
+    // Show the saved transaction status in the footer
+    private void LoadFooter()
+    {
+        TransactionStatus.Text = Status;
     }
 
     private async void LoadPortStatus()

@@ -222,6 +222,13 @@ public partial class AllChargePointsTerminal : ContentPage
 
         Content = scrollView;
 
+        // Register the names that the page looks up, as x:Name would
+        var nameScope = (Microsoft.Maui.Controls.Internals.INameScope)this;
+        nameScope.RegisterName(nameof(StartTransaction1), StartTransaction1);
+        nameScope.RegisterName(nameof(StopTransaction1), StopTransaction1);
+        nameScope.RegisterName(nameof(StartTransaction2), StartTransaction2);
+        nameScope.RegisterName(nameof(StopTransaction2), StopTransaction2);
+
 
     }
 }

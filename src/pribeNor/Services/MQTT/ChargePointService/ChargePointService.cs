@@ -19,6 +19,7 @@ namespace pribeNor.Services.MQTT.ChargePointService
         public ObservableCollection<MqttMessage> Messages { get; private set; }
         private IMqttClient _client;
         private MqttClientOptions _options;
+        private HTTP.DeviceInfo _device;
 
 
 
@@ -50,6 +51,40 @@ namespace pribeNor.Services.MQTT.ChargePointService
             }
         }
   
+        public ChargePointService(HTTP.DeviceInfo device) : this()
+        {
+            _device = device;
+        }
+
+        // The charger is steered through the database when the server lists a port service for it
+        public async Task<bool> CheckDataBaseMethod()
+        {
+            try
+            {
+                HTTP.HTTPService httpService = new HTTP.HTTPService();
+                string id = _device.Name.Substring("charge_points/".Length);
+                string accesstoken = await httpService.GetAccessToken(_device.Id);
+                foreach (string portname in await httpService.GetWidgetInformation(accesstoken, 0, 0))
+                {
+                    if (portname.Contains($"/rest/api/1.0/cs/{id}_port"))
+                    {
+                        return true;
+                    }
+                }
+                return false;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
+        // The charger is steered over MQTT when its port statuses come over MQTT
+        public bool CheckMQTTMethod()
+        {
+            return ChargePointTerminalModel.MQTTConnection == "true";
+        }
+
         private Task OnConnectedAsync(MqttClientConnectedEventArgs e)
         {
             

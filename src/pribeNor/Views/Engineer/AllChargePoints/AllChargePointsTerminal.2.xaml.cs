@@ -4,7 +4,6 @@ using pribeNor.Services.MQTT;
 using Microsoft.Maui.Controls.PlatformConfiguration;
 using System;
 using Plugin.BLE.Abstractions.EventArgs;
-using pribeNor.Services.BLE;
 
 namespace pribeNor.Views.Engineer.AllChargePoints;
 

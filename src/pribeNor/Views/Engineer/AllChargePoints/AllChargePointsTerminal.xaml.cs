@@ -1,6 +1,7 @@
 using pribeNor.Models;
 using pribeNor.Services.HTTP;
 using pribeNor.Services.MQTT;
+using pribeNor.Services.MQTT.ChargePointService;
 using pribeNor.Views.Payment;
 using MQTTnet;
 using MQTTnet.Client;
@@ -461,7 +462,7 @@ public partial class AllChargePointsTerminal : ContentPage
             }
             else if (Method == "RemoteStopTransaction")
             {
-                var obj = Parameters as dynamic;
+                dynamic obj = await httpService.GetLatestTransaction(device.Name, Port);
                 int id2 = obj.GetType().GetProperty("id").GetValue(obj, null);
                 int transactionId = obj.GetType().GetProperty("transactionId").GetValue(obj, null);
                 int estimatedCost = 0;
@@ -505,7 +506,7 @@ public partial class AllChargePointsTerminal : ContentPage
             await Task.Delay((seconds * 1000), cancellationToken);
             RPCConfirmation = true;
         }
-        catch
+        catch (Exception) when (!cancellationToken.IsCancellationRequested)
         {
 
         }
