@@ -116,7 +116,7 @@ namespace Microsoft.Maui.Devices
 
         public static void Type(string name, string text) => Invoke(() =>
         {
-            var entry = Visible(CurrentPage).OfType<Entry>().FirstOrDefault(e => e.StyleId == name || e.Placeholder == name)
+            var entry = Visible(CurrentPage).OfType<Entry>().FirstOrDefault(e => e.StyleId == name || e.Placeholder == name || e == Field(CurrentPage, name))
                 ?? throw new InvalidOperationException($"no entry {name}");
             entry.Text = text;
         });
@@ -126,7 +126,7 @@ namespace Microsoft.Maui.Devices
         public static void Tap(string text) => Invoke(() =>
         {
             var page = CurrentPage;
-            var button = Visible(page).OfType<Button>().FirstOrDefault(b => b.IsEnabled && (b.Text == text || b.StyleId == text));
+            var button = Visible(page).OfType<Button>().FirstOrDefault(b => b.IsEnabled && (b.Text == text || b.StyleId == text || b == Field(page, text)));
             if (button != null)
             {
                 button.SendClicked();
@@ -175,6 +175,10 @@ namespace Microsoft.Maui.Devices
             Controls.Application.Current.SendSleep();
             Controls.Application.Current.SendResume();
         });
+
+        // A control that the page keeps in a field of that name (pages that build their controls in code).
+        static object Field(Page page, string name) =>
+            page.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.GetValue(page);
 
         static IEnumerable<Element> Visible(Element root)
         {

@@ -72,7 +72,7 @@ public partial class ChargerConfigurationHomePage : ContentPage
 
             foreach (Services.HTTP.DeviceInfo info in infolist)
             {
-                if (info.Name.Substring("charge_points/".Length) == NameMAC.Text)
+                if (info.Name.Replace("charge_points/", "") == NameMAC.Text)
                 {
                     devicefound = true;
                     AccessToken = await httpService.GetAccessToken(info.Id);
