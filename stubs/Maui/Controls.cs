@@ -189,12 +189,10 @@ namespace Microsoft.Maui.Controls
         public IList<RowDefinition> RowDefinitions { get; } = new List<RowDefinition>();
         public IList<ColumnDefinition> ColumnDefinitions { get; } = new List<ColumnDefinition>();
         public double RowSpacing { get; set; }
-        public double ColumnSpacing { get; set; }
 
         public static void SetRow(BindableObject view, int value) => ((Element)view).SetAttached("Grid.Row", value);
         public static void SetColumn(BindableObject view, int value) => ((Element)view).SetAttached("Grid.Column", value);
         public static void SetRowSpan(BindableObject view, int value) => ((Element)view).SetAttached("Grid.RowSpan", value);
-        public static void SetColumnSpan(BindableObject view, int value) => ((Element)view).SetAttached("Grid.ColumnSpan", value);
     }
 
     public class RowDefinition
@@ -272,7 +270,6 @@ namespace Microsoft.Maui.Controls
         public string Placeholder { get; set; }
         public Color PlaceholderColor { get; set; }
         public Color TextColor { get; set; }
-        public double FontSize { get; set; }
         public bool IsPassword { get; set; }
     }
 
@@ -325,14 +322,10 @@ namespace Microsoft.Maui.Controls
         public PanUpdatedEventArgs(GestureStatus type, int gestureId, double totalx, double totaly)
         {
             StatusType = type;
-            GestureId = gestureId;
-            TotalX = totalx;
             TotalY = totaly;
         }
 
         public GestureStatus StatusType { get; }
-        public int GestureId { get; }
-        public double TotalX { get; }
         public double TotalY { get; }
     }
 
