@@ -13,7 +13,7 @@ namespace Android
 
 namespace Android.Runtime
 {
-    public enum JniHandleOwnership { DoNotTransfer, TransferLocalRef, TransferGlobalRef }
+    public enum JniHandleOwnership { DoNotTransfer }
 
     public static class ResourceIdManager
     {
@@ -93,7 +93,7 @@ namespace Android.Provider
 
 namespace Android.Net.Wifi
 {
-    public enum KeyManagementType { None, WpaPsk, WpaEap, Ieee8021x }
+    public enum KeyManagementType { WpaPsk }
 
     public class WifiConfiguration
     {

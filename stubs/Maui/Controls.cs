@@ -2,7 +2,6 @@
 // Nothing is laid out or drawn.
 using System.Collections.ObjectModel;
 using System.ComponentModel;
-using System.Runtime.CompilerServices;
 using System.Windows.Input;
 using Microsoft.Maui.Controls.Internals;
 using Microsoft.Maui.Graphics;
@@ -13,6 +12,18 @@ namespace Microsoft.Maui.Controls.Internals
     {
         void RegisterName(string name, object scopedElement);
         object FindByName(string name);
+    }
+
+    // The names of a page, set on its root as MAUI does.
+    public class NameScope : INameScope
+    {
+        readonly Dictionary<string, object> names = new();
+
+        public static void SetNameScope(Element element, INameScope scope) => element.scope = scope;
+
+        public void RegisterName(string name, object scopedElement) => names[name] = scopedElement;
+
+        public object FindByName(string name) => names.TryGetValue(name, out var found) ? found : null;
     }
 }
 
@@ -30,16 +41,11 @@ namespace Microsoft.Maui.Controls
         public object BindingContext { get; set; }
 
         public event PropertyChangedEventHandler PropertyChanged;
-
-        protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-        }
     }
 
     public class Element : BindableObject, INameScope
     {
-        Dictionary<string, object> names;
+        internal INameScope scope;
         readonly Dictionary<string, object> attached = new();
 
         public Element Parent { get; internal set; }
@@ -47,18 +53,20 @@ namespace Microsoft.Maui.Controls
         // The x:Name of the element.
         public string StyleId { get; set; }
 
-        public object FindByName(string name)
+        // The name scope set on this element or the nearest parent; none throws, as under MAUI.
+        INameScope Scope()
         {
             for (Element e = this; e != null; e = e.Parent)
-                if (e.names != null)
-                    return e.names.TryGetValue(name, out var found) ? found : null;
-            return null;
+                if (e.scope != null)
+                    return e.scope;
+            throw new InvalidOperationException("this element is not in a namescope");
         }
+
+        public object FindByName(string name) => Scope().FindByName(name);
 
         void INameScope.RegisterName(string name, object scopedElement)
         {
-            names ??= new Dictionary<string, object>();
-            names[name] = scopedElement;
+            Scope().RegisterName(name, scopedElement);
             if (scopedElement is Element element)
                 element.StyleId = name;
         }
@@ -89,7 +97,6 @@ namespace Microsoft.Maui.Controls
 
         public bool IsVisible { get; set; } = true;
         public bool IsEnabled { get; set; } = true;
-        public double TranslationX { get; set; }
         public double TranslationY { get; set; }
         public double Opacity { get; set; } = 1;
         public double Scale { get; set; } = 1;
@@ -123,7 +130,6 @@ namespace Microsoft.Maui.Controls
 
         public Task<bool> TranslateTo(double x, double y, uint length = 250, Easing easing = null)
         {
-            TranslationX = x;
             TranslationY = y;
             return Task.FromResult(true);
         }
@@ -329,7 +335,7 @@ namespace Microsoft.Maui.Controls
         public double TotalY { get; }
     }
 
-    public enum GestureStatus { Started, Running, Completed, Canceled }
+    public enum GestureStatus { Started, Running, Completed }
 
     public class Command : ICommand
     {
@@ -368,9 +374,6 @@ namespace Microsoft.Maui.Controls
     {
         public IList<ResourceDictionary> MergedDictionaries { get; } = new List<ResourceDictionary>();
 
-        // The XAML file this dictionary was loaded from.
-        public string Source { get; set; }
-
         public bool TryFind(string key, out object value)
         {
             if (TryGetValue(key, out value))
@@ -395,62 +398,40 @@ namespace Microsoft.Maui.Controls
     {
         public Thickness(double uniformSize) : this(uniformSize, uniformSize) { }
         public Thickness(double horizontalSize, double verticalSize) : this(horizontalSize, verticalSize, horizontalSize, verticalSize) { }
-        public Thickness(double left, double top, double right, double bottom)
-        {
-            Left = left;
-            Top = top;
-            Right = right;
-            Bottom = bottom;
-        }
-
-        public double Left { get; }
-        public double Top { get; }
-        public double Right { get; }
-        public double Bottom { get; }
+        public Thickness(double left, double top, double right, double bottom) { }
 
         public static implicit operator Thickness(double uniformSize) => new(uniformSize);
     }
 
     public struct LayoutOptions
     {
-        public LayoutOptions(string name) { Name = name; }
-
-        public string Name { get; }
-
-        public static readonly LayoutOptions Start = new("Start");
-        public static readonly LayoutOptions Center = new("Center");
-        public static readonly LayoutOptions End = new("End");
-        public static readonly LayoutOptions Fill = new("Fill");
-        public static readonly LayoutOptions StartAndExpand = new("StartAndExpand");
-        public static readonly LayoutOptions CenterAndExpand = new("CenterAndExpand");
-        public static readonly LayoutOptions EndAndExpand = new("EndAndExpand");
-        public static readonly LayoutOptions FillAndExpand = new("FillAndExpand");
+        public static readonly LayoutOptions Start = new();
+        public static readonly LayoutOptions Center = new();
+        public static readonly LayoutOptions End = new();
+        public static readonly LayoutOptions Fill = new();
+        public static readonly LayoutOptions StartAndExpand = new();
+        public static readonly LayoutOptions CenterAndExpand = new();
+        public static readonly LayoutOptions EndAndExpand = new();
+        public static readonly LayoutOptions FillAndExpand = new();
     }
 
     public enum GridUnitType { Absolute, Star, Auto }
 
     public struct GridLength
     {
-        public GridLength(double value, GridUnitType type = GridUnitType.Absolute)
-        {
-            Value = value;
-            GridUnitType = type;
-        }
-
-        public double Value { get; }
-        public GridUnitType GridUnitType { get; }
+        public GridLength(double value, GridUnitType type = GridUnitType.Absolute) { }
 
         public static readonly GridLength Auto = new(1, GridUnitType.Auto);
         public static readonly GridLength Star = new(1, GridUnitType.Star);
     }
 
-    public enum FontAttributes { None, Bold, Italic }
+    public enum FontAttributes { Bold }
 
-    public enum Aspect { AspectFit, AspectFill, Fill, Center }
+    public enum Aspect { AspectFill }
 
-    public enum LineBreakMode { NoWrap, WordWrap, CharacterWrap, HeadTruncation, TailTruncation, MiddleTruncation }
+    public enum LineBreakMode { WordWrap }
 
-    public enum StackOrientation { Vertical, Horizontal }
+    public enum StackOrientation { Horizontal }
 
     public class Easing
     {
@@ -475,8 +456,6 @@ namespace Microsoft.Maui.Controls.Xaml
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class XamlFilePathAttribute : Attribute
     {
-        public XamlFilePathAttribute(string filePath) { FilePath = filePath; }
-
-        public string FilePath { get; }
+        public XamlFilePathAttribute(string filePath) { }
     }
 }

@@ -23,7 +23,7 @@ namespace Microsoft.Maui.Storage
 
 namespace Microsoft.Maui.ApplicationModel
 {
-    public enum PermissionStatus { Unknown, Denied, Disabled, Granted, Restricted, Limited }
+    public enum PermissionStatus { Denied, Granted }
 
     public static class Permissions
     {
@@ -55,7 +55,7 @@ namespace Microsoft.Maui.ApplicationModel
 
 namespace Microsoft.Maui.Devices.Sensors
 {
-    public enum GeolocationAccuracy { Default, Lowest, Low, Medium, High, Best }
+    public enum GeolocationAccuracy { Best }
 
     public class GeolocationRequest
     {

@@ -7,17 +7,14 @@ namespace Microsoft.Maui.Controls
     public interface INavigation
     {
         Task PushAsync(Page page);
-        Task<Page> PopAsync();
     }
 
     public sealed class NavigatedToEventArgs : EventArgs
     {
-        internal NavigatedToEventArgs(Page previousPage) { PreviousPage = previousPage; }
-
-        public Page PreviousPage { get; }
+        internal NavigatedToEventArgs() { }
     }
 
-    public enum FlyoutBehavior { Disabled, Flyout, Locked }
+    public enum FlyoutBehavior { Disabled, Flyout }
 
     public class Page : VisualElement
     {
@@ -41,11 +38,11 @@ namespace Microsoft.Maui.Controls
 
         protected virtual void OnNavigatedTo(NavigatedToEventArgs args) { }
 
-        internal void SendAppearing(Page previous)
+        internal void SendAppearing()
         {
             SetSize(Phone.ScreenWidth, Phone.ScreenHeight);
             OnAppearing();
-            OnNavigatedTo(new NavigatedToEventArgs(previous));
+            OnNavigatedTo(new NavigatedToEventArgs());
         }
 
         internal void SendDisappearing() => OnDisappearing();
@@ -57,8 +54,6 @@ namespace Microsoft.Maui.Controls
                 Shell.Current.Push(page);
                 return Task.CompletedTask;
             }
-
-            public Task<Page> PopAsync() => Task.FromResult(Shell.Current.Pop());
         }
     }
 
@@ -132,7 +127,7 @@ namespace Microsoft.Maui.Controls
             if (shown && old != content.Page)
             {
                 old?.SendDisappearing();
-                content.Page.SendAppearing(old);
+                content.Page.SendAppearing();
             }
             return Task.CompletedTask;
         }
@@ -142,18 +137,17 @@ namespace Microsoft.Maui.Controls
             var old = CurrentPage;
             stack.Add(page);
             old?.SendDisappearing();
-            page.SendAppearing(old);
+            page.SendAppearing();
         }
 
-        internal Page Pop()
+        internal void Pop()
         {
             if (stack.Count == 0)
-                return null;
+                return;
             var top = stack[^1];
             stack.RemoveAt(stack.Count - 1);
             top.SendDisappearing();
-            CurrentPage.SendAppearing(top);
-            return top;
+            CurrentPage.SendAppearing();
         }
 
         // The window shows the shell: its own OnAppearing, then its current page.
@@ -161,8 +155,8 @@ namespace Microsoft.Maui.Controls
         {
             shown = true;
             current ??= Items.First();
-            SendAppearing(null);
-            CurrentPage.SendAppearing(null);
+            SendAppearing();
+            CurrentPage.SendAppearing();
         }
 
         public override IEnumerable<Element> LogicalChildren => Items;

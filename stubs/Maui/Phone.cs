@@ -60,7 +60,7 @@ namespace Microsoft.Maui.Devices
             if (page is Shell shell)
                 shell.Show();
             else
-                page?.SendAppearing(null);
+                page?.SendAppearing();
         }
 
         internal static void ShowAlert(string title, string message)

@@ -90,15 +90,6 @@ public sealed class Chargers
         }
     }
 
-    // Sets a port's status from outside, e.g. "Available" when the car is unplugged
-    public void SetStatus(Device device, int port, string status)
-    {
-        lock (state.Gate)
-        {
-            SetStatusLocked(device, PortOf(device, port), status);
-        }
-    }
-
     public void SetUseCloud(Device device, string value)
     {
         lock (state.Gate)

@@ -10,7 +10,6 @@ namespace TelteNorU;
 public sealed class Tenant
 {
     public Guid Id { get; set; }
-    public string Title { get; set; }
 }
 
 public sealed class Customer

@@ -31,10 +31,9 @@ public sealed class TelteNorUServer : IAsyncDisposable
 
     // url may end in :0 for any free port; mqttHost null or empty: no broker.
     // finishing: how long a port stays Finishing after a stop (15 s if not given).
-    // seedFile: the data to start with (seed.json beside the program if not given).
-    public static async Task<TelteNorUServer> StartAsync(string url, string mqttHost, TimeSpan? finishing = null, string seedFile = null)
+    public static async Task<TelteNorUServer> StartAsync(string url, string mqttHost, TimeSpan? finishing = null)
     {
-        TelteNorUState state = TelteNorUState.Load(seedFile ?? Path.Combine(AppContext.BaseDirectory, "seed.json"));
+        TelteNorUState state = TelteNorUState.Load(Path.Combine(AppContext.BaseDirectory, "seed.json"));
 
         var builder = WebApplication.CreateBuilder(new WebApplicationOptions { ContentRootPath = AppContext.BaseDirectory });
         builder.Logging.ClearProviders();

@@ -57,15 +57,18 @@ public class ChargingTests
         Assert.True(AppRun.WaitScreen("charge_points/A4CF12B8E001"));
         Phone.Tap("charge_points/A4CF12B8E001");
         Assert.True(AppRun.WaitScreen("Status Method: MQTT"));
+        Assert.True(AppRun.WaitScreen("Port 1, Status: Preparing"));
 
         Phone.Tap("StartTransaction1");
 
         Assert.True(AppRun.WaitScreen("Transaction Success!"));
+        Assert.True(AppRun.WaitScreen("Port 1, Status: Charging"));
         var transaction = run.Server.State.Transactions.Single();
         Assert.Equal("TAG123", transaction.IdTag);
         Assert.True(AppRun.WaitScreen("#StopTransaction1 \"Stop Charge\"\n"));
         Phone.Tap("StopTransaction1");
         Assert.True(Phone.WaitUntil(() => !transaction.Open, TimeSpan.FromSeconds(10)));
+        Assert.True(AppRun.WaitScreen("Port 1, Status: Finishing"));
         Assert.True(AppRun.WaitScreen("Port 1: " + transaction.Kwh.ToString(System.Globalization.CultureInfo.InvariantCulture) + " kWh", 15));
     }
 

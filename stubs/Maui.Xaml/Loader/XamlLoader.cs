@@ -1,5 +1,5 @@
 // Stand-in for MAUI's XAML loader: builds the element tree from the XAML text, sets the properties it knows,
-// resolves {StaticResource} and {DataTemplate type}, registers x:Name in the root's name scope and hooks event handlers by name.
+// resolves {StaticResource} and {DataTemplate type}, sets a name scope on the root, registers x:Name in it and hooks event handlers by name.
 using System.Collections;
 using System.Globalization;
 using System.Reflection;
@@ -25,7 +25,12 @@ namespace Microsoft.Maui.Controls.Xaml
 
     public static class XamlLoader
     {
-        public static void Load(object root, string path) => new Builder(root).Fill(root, Parse(root.GetType().Assembly, path));
+        public static void Load(object root, string path)
+        {
+            if (root is Element element)
+                NameScope.SetNameScope(element, new NameScope());
+            new Builder(root).Fill(root, Parse(root.GetType().Assembly, path));
+        }
 
         internal static XElement Parse(Assembly assembly, string path)
         {
@@ -77,10 +82,7 @@ namespace Microsoft.Maui.Controls.Xaml
                 }
                 var created = Activator.CreateInstance(type);
                 if (created is ResourceDictionary dictionary && xml.Attribute("Source") is { } source)
-                {
-                    dictionary.Source = source.Value;
                     Fill(dictionary, Parse(root.GetType().Assembly, source.Value));
-                }
                 Fill(created, xml);
                 return created;
             }

@@ -223,6 +223,7 @@ public partial class AllChargePointsTerminal : ContentPage
         Content = scrollView;
 
         // Register the names that the page looks up, as x:Name would
+        Microsoft.Maui.Controls.Internals.NameScope.SetNameScope(this, new Microsoft.Maui.Controls.Internals.NameScope());
         var nameScope = (Microsoft.Maui.Controls.Internals.INameScope)this;
         nameScope.RegisterName(nameof(StartTransaction1), StartTransaction1);
         nameScope.RegisterName(nameof(StopTransaction1), StopTransaction1);

@@ -150,6 +150,7 @@ public partial class AllChargePointsTerminal : ContentPage
     {
         try
         {
+            await UpdatePortsStatus();
             if (ButtonPressed)
             {
                 StartTransaction1.IsEnabled = false;
