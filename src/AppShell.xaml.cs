@@ -63,6 +63,7 @@ namespace pribeNor
             {
                 BindingContext = this;
 
+                PropertyChanged -= OnFlyoutPropertyChanged;
                 PropertyChanged += OnFlyoutPropertyChanged;
 
                 IsLoggedIn = UserModel.IsAuthenticated;
@@ -111,11 +112,9 @@ namespace pribeNor
             }
 
         }
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        protected void OnPropertyChanged([CallerMemberName] string propertyName = null)
+        protected override void OnPropertyChanged([CallerMemberName] string propertyName = null)
         {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+            base.OnPropertyChanged(propertyName);
         }
     }
 }

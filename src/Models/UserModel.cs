@@ -51,15 +51,16 @@ namespace pribeNor.Models
             }
         }
 
+        // The password is kept in the phone's secure storage, not in Preferences
         public static string Password
         {
             get
             {
-                return Microsoft.Maui.Storage.Preferences.Get(nameof(Password), UserModel.password);
+                return Microsoft.Maui.Storage.SecureStorage.GetAsync(nameof(Password)).Result ?? UserModel.password;
             }
             set
             {
-                Microsoft.Maui.Storage.Preferences.Set(nameof(Password), value);
+                Microsoft.Maui.Storage.SecureStorage.SetAsync(nameof(Password), value).Wait();
             }
         }
 

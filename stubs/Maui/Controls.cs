@@ -41,6 +41,9 @@ namespace Microsoft.Maui.Controls
         public object BindingContext { get; set; }
 
         public event PropertyChangedEventHandler PropertyChanged;
+
+        protected virtual void OnPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null) =>
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
     }
 
     public class Element : BindableObject, INameScope

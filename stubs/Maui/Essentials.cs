@@ -1,4 +1,4 @@
-// Stand-in for the MAUI Essentials members the app calls: in-memory Preferences, Permissions and Geolocation that answer
+// Stand-in for the MAUI Essentials members the app calls: in-memory Preferences and SecureStorage, Permissions and Geolocation that answer
 // as the run says (Phone), and the exceptions the app catches.
 using System.Collections.Concurrent;
 using Microsoft.Maui.Devices;
@@ -18,6 +18,22 @@ namespace Microsoft.Maui.Storage
         public static void Set(string key, bool value) => values[key] = value;
 
         public static void Clear() => values.Clear();
+    }
+
+    // The phone's secure storage, kept apart from Preferences
+    public static class SecureStorage
+    {
+        static readonly ConcurrentDictionary<string, string> values = new();
+
+        public static Task<string> GetAsync(string key) => Task.FromResult(values.TryGetValue(key, out var value) ? value : null);
+
+        public static Task SetAsync(string key, string value)
+        {
+            values[key] = value;
+            return Task.CompletedTask;
+        }
+
+        public static void RemoveAll() => values.Clear();
     }
 }
 

@@ -31,6 +31,7 @@ namespace Microsoft.Maui.Devices
         {
             Stop();
             Preferences.Clear();
+            SecureStorage.RemoveAll();
             alerts.Clear();
             foreach (var setting in settings)
                 Preferences.Set(setting.Key, setting.Value);

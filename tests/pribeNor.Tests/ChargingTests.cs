@@ -49,6 +49,33 @@ public class ChargingTests
     }
 
     [Fact]
+    public async Task UserTerminal_ATimedOutStart_DoesNotConfirmTheNextCommand()
+    {
+        await using var run = await AppRun.StartAsync();
+        run.Login("bob", "bob-pass");
+        Assert.True(AppRun.WaitScreen("charge_points/A4CF12B8E003"));
+        Phone.Tap("charge_points/A4CF12B8E003");
+        Assert.True(AppRun.WaitScreen("#StartTransaction1 \"Start Charge\"\n"));
+        var charger = run.Device("A4CF12B8E003");
+        lock (run.Server.State.Gate)
+            charger.Active = false;
+
+        Phone.Tap("StartTransaction1");
+        run.WaitAlert("Timedout!", 40);
+
+        lock (run.Server.State.Gate)
+            charger.Active = true;
+        var transaction = run.Server.Chargers.Start(charger, 1, "TAG1");
+        Assert.True(AppRun.WaitScreen("#StopTransaction1 \"Stop Charge\"\n"));
+        lock (run.Server.State.Gate)
+            charger.Active = false;
+        Phone.Tap("StopTransaction1");
+        Thread.Sleep(3000);
+        Assert.DoesNotContain(Phone.Alerts, a => a.Title == "Finished!");
+        Assert.True(transaction.Open);
+    }
+
+    [Fact]
     public async Task EngineerTerminal_ChargerWithPortServices_GoesThroughTheDatabase_AndShowsKwh()
     {
         await using var run = await AppRun.StartAsync();

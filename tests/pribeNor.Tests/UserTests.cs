@@ -1,4 +1,7 @@
+using System.ComponentModel;
+using Microsoft.Maui.Controls;
 using Microsoft.Maui.Devices;
+using Microsoft.Maui.Storage;
 using pribeNor.Models;
 
 namespace pribeNor.Tests;
@@ -25,6 +28,8 @@ public class UserTests
     public async Task Login_ListsOnlyTheCustomersChargers_AndTheHeaderOpensProfile()
     {
         await using var run = await AppRun.StartAsync();
+        var changed = new List<string>();
+        Phone.Invoke(() => ((INotifyPropertyChanged)Shell.Current).PropertyChanged += (_, e) => changed.Add(e.PropertyName));
 
         run.Login();
 
@@ -35,6 +40,8 @@ public class UserTests
         Assert.DoesNotContain("charge_points/A4CF12B8E003", home);
         Assert.DoesNotContain("Gateway", home);
         Assert.Contains("#UsernameLabel \"alice\"", Phone.Flyout());
+        Assert.Contains("IsLoggedIn", Phone.Invoke(() => changed.ToList()));
+        Assert.Null(Preferences.Get("Password", null));
         Phone.Tap("alice");
         Assert.True(AppRun.WaitScreen("[ProfilePage]"));
     }
@@ -54,15 +61,22 @@ public class UserTests
     }
 
     [Fact]
-    public async Task Home_ShowsAChargerAddedToTheCustomer_AndTapOpensItsTerminal()
+    public async Task Home_ShowsAChargerAddedToTheCustomer_OnlyWhileShown_AndTapOpensItsTerminal()
     {
         await using var run = await AppRun.StartAsync();
         run.Login();
         Assert.True(AppRun.WaitScreen("charge_points/A4CF12B8E002"));
+        var home = Phone.CurrentPage;
+        Phone.Go("ProfilePage");
 
         run.Server.State.AssignDevice(run.Device("A4CF12B8E005").Id, run.Device("A4CF12B8E001").CustomerId);
 
+        Thread.Sleep(4000);
+        static bool Shows(Element element, string text) => element is Label { Text: var t } && t == text || element.LogicalChildren.Any(c => Shows(c, text));
+        Assert.False(Phone.Invoke(() => Shows(home, "charge_points/A4CF12B8E005")));
+        Phone.Go("MainPage");
         Assert.True(AppRun.WaitScreen("charge_points/A4CF12B8E005"));
+        Assert.Contains("charge_points/A4CF12B8E001", Phone.Screen());
         Phone.Tap("charge_points/A4CF12B8E005");
         Assert.True(AppRun.WaitScreen("[ChargePointTerminal]"));
         Assert.True(AppRun.WaitScreen("#DeviceName \"charge_points/A4CF12B8E005\""));

@@ -13,7 +13,7 @@ public partial class LoginPage : ContentPage
         OnAppearing();
     }
 
-    protected void OnAppearing()
+    protected override void OnAppearing()
     {
         base.OnAppearing();
 
@@ -52,8 +52,9 @@ public partial class LoginPage : ContentPage
                 await DisplayAlert("Not autorized", "Your credentials where incorrect", "OKAY");
             }
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            await DisplayAlert("Error!", "Could not login!\n" + ex.Message, "OKAY");
         }
     }
 

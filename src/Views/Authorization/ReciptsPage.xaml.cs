@@ -39,6 +39,10 @@ public partial class ReciptsPage : ContentPage
                     }
 
                     var transaction = await httpService.GetTransactionInfo(latestTransaction.transactionId);
+                    if (transaction == null)
+                    {
+                        continue;
+                    }
                     ReceiptStackLayout.Children.Add(new Frame
                     {
                         CornerRadius = 10,
@@ -56,6 +60,7 @@ public partial class ReciptsPage : ContentPage
         }
         catch (Exception)
         {
+            await DisplayAlert("Error!", "Could not load the receipts!\nTry again later!", "OK");
         }
     }
 }

@@ -55,6 +55,7 @@ public partial class ChargePointTerminal : ContentPage
     {
         base.OnAppearing();
         LoadingOverlay.IsVisible = true;
+        ButtonUpdateTimerCancellationToken = new();
 
         // View Reset
         ChargePointTerminalModel.MQTTConnection = "";
@@ -136,13 +137,17 @@ public partial class ChargePointTerminal : ContentPage
             string accesstoken = await httpService.GetAccessToken(device.Id);
 
             while (true) {
-                ChargePointTerminalModel.Port1Status = (await httpService.GetAttributes(accesstoken, "Connector1Status"))[1];
-                var port2Status = await httpService.GetAttributes(accesstoken, "Connector2Status");
-                if (port2Status.Count == 0){
-                    Port2Grid.IsVisible = false;
-                }
-                else{
-                    ChargePointTerminalModel.Port2Status = port2Status[1];
+                try {
+                    ChargePointTerminalModel.Port1Status = (await httpService.GetAttributes(accesstoken, "Connector1Status"))[1];
+                    var port2Status = await httpService.GetAttributes(accesstoken, "Connector2Status");
+                    if (port2Status.Count == 0){
+                        Port2Grid.IsVisible = false;
+                    }
+                    else{
+                        ChargePointTerminalModel.Port2Status = port2Status[1];
+                    }
+                } catch {
+                    // Try again on the next round
                 }
                 await Task.Delay(1000, cancellationToken);
             }
@@ -268,6 +273,7 @@ public partial class ChargePointTerminal : ContentPage
             }
             catch (Exception)
             {
+                await DisplayAlert("Error!", "Fatal error\nTry again later!\nCheck transaction text bellow buttons for error code!", "OK");
             }
             ButtonPressed = false;
             ButtonUpdate();
@@ -309,13 +315,14 @@ public partial class ChargePointTerminal : ContentPage
             ButtonPressed = true;
             StartLoading2.IsRunning = true;
             StartLoading2.IsVisible = true;
-            var latestTransaction = await httpService.GetLatestTransaction(device.Name, 2);
             try
             {
+                var latestTransaction = await httpService.GetLatestTransaction(device.Name, 2);
                 await CombinedButtonMethod(2, "RemoteStopTransaction", latestTransaction);
             }
             catch (Exception)
             {
+                await DisplayAlert("Error!", "Fatal error\nTry again later!\nCheck transaction text bellow buttons for error code!", "OK");
             }
             ButtonPressed = false;
             ButtonUpdate();
@@ -339,6 +346,7 @@ public partial class ChargePointTerminal : ContentPage
             Status = $"Transaction: {Result}({Method}(Port {Port}))";
             // Task.Any으로 첫 번째 완료된 Task의 결과를 확인
             await Task.WhenAny(task1, task2);
+            cancellationTokenSource.Cancel();
 
             RPCConfirmation = false;
 
@@ -373,7 +381,7 @@ public partial class ChargePointTerminal : ContentPage
             await Task.Delay(seconds * 1000, cancellationToken);
             RPCConfirmation = true;
         }
-        catch
+        catch when (!cancellationToken.IsCancellationRequested)
         {
         }
     }
@@ -389,7 +397,7 @@ public partial class ChargePointTerminal : ContentPage
             else {
                 status = ChargePointTerminalModel.Port2Status;
             }
-            await Task.Delay(100);
+            await Task.Delay(100, cancellationTokenSource.Token);
             if (Method == "RemoteStartTransaction" && status == "Charging"){
                 RPCConfirmation = true;
             } else if (Method == "RemoteStopTransaction" && status == "Available"){

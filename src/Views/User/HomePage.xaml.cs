@@ -73,10 +73,13 @@ public partial class HomePage : ContentPage
 
     /// <summary>
     /// Protected method that is run when we navigate away from this page.
+    /// Stops the updates, the next appearing starts them again.
     /// </summary>
     protected override void OnDisappearing()
     {
         base.OnDisappearing();
+        UpdateTimerCancellationToken.Cancel();
+        UpdateTimerCancellationToken = new CancellationTokenSource();
     }
 
     /// <summary>
@@ -262,6 +265,7 @@ public partial class HomePage : ContentPage
         {
             // Clear device viewlist
             DeviceStackLayout.Children.Clear();
+            DeviceList = null;
         }
     }
 
