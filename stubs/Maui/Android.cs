@@ -7,6 +7,7 @@ namespace Android
         public static class Permission
         {
             public const string AccessWifiState = "android.permission.ACCESS_WIFI_STATE";
+            public const string AccessFineLocation = "android.permission.ACCESS_FINE_LOCATION";
         }
     }
 }

@@ -31,8 +31,10 @@ namespace Microsoft.Maui.ApplicationModel
 
         public class LocationWhenInUse : BasePermission { }
 
+        public class Bluetooth : BasePermission { }
+
         public static Task<PermissionStatus> CheckStatusAsync<TPermission>() where TPermission : BasePermission, new() =>
-            Task.FromResult(Phone.PermissionsGranted ? PermissionStatus.Granted : PermissionStatus.Denied);
+            Task.FromResult(Phone.PermissionsGranted && !Phone.RefusedPermissions.Contains(typeof(TPermission).Name) ? PermissionStatus.Granted : PermissionStatus.Denied);
 
         public static Task<PermissionStatus> RequestAsync<TPermission>() where TPermission : BasePermission, new() =>
             CheckStatusAsync<TPermission>();

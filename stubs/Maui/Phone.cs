@@ -17,6 +17,8 @@ namespace Microsoft.Maui.Devices
         public static double ScreenWidth { get; set; } = 400;
         public static double ScreenHeight { get; set; } = 800;
         public static bool PermissionsGranted { get; set; } = true;
+        // Essentials permissions refused by name (e.g. "Bluetooth") while the others are granted
+        public static HashSet<string> RefusedPermissions { get; } = new();
         public static Location Location { get; set; }
 
         public static IReadOnlyCollection<(string Title, string Message)> Alerts => alerts;

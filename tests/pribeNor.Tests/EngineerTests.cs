@@ -1,7 +1,11 @@
+using Android.Net.Wifi;
+using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.Devices.Sensors;
 using Microsoft.Maui.Storage;
+using pribeNor.Services.Bluetooth;
 using pribeNor.Services.MQTT.ChargePointService;
+using telteNor.Droid;
 
 namespace pribeNor.Tests;
 
@@ -67,6 +71,39 @@ public class EngineerTests
         Phone.Tap("BLE");
         Assert.True(AppRun.WaitScreen("#BLESearchLabel \"Local Permission Refused\""));
         Assert.DoesNotContain("Charger-A", Phone.Screen());
+        Phone.Back();
+        Phone.PermissionsGranted = true;
+        Phone.RefusedPermissions.Add(nameof(Permissions.Bluetooth));
+        try
+        {
+            Phone.Tap("BLE");
+            Assert.True(AppRun.WaitScreen("#BLESearchLabel \"Local Permission Refused\""));
+        }
+        finally { Phone.RefusedPermissions.Clear(); }
+    }
+
+    [Fact]
+    public async Task BleSearch_SearchedTwice_ListsEachDeviceOnce()
+    {
+        await using var run = await AppRun.StartAsync();
+        Plugin.BLE.BluetoothRadio.InRange.Add("Charger-A");
+        var search = new DeviceSearch();
+
+        await search.BLEDeviceSearch();
+        Assert.Equal(new[] { "Charger-A" }, (await search.BLEDeviceSearch()).Select(d => d.Name));
+    }
+
+    [Fact]
+    public async Task WifiDisconnect_LeavesAnotherNetworksConnection()
+    {
+        var wifi = (WifiManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.WifiService);
+        await new WifiConnector().ConnectToWifiNetwork("Charger-AP", "charger-pass");
+        await new WifiConnector().ConnectToWifiNetwork("Home", "home-pass");
+
+        Assert.False(new WifiDisconnector().DisconnectWifiNetwork("Charger-AP"));
+        Assert.Equal("\"Home\"", wifi.ConnectionInfo.SSID);
+        Assert.True(new WifiDisconnector().DisconnectWifiNetwork("Home"));
+        Assert.Null(wifi.ConnectionInfo);
     }
 
     [Fact]

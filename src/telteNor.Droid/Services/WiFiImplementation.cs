@@ -20,7 +20,8 @@ namespace telteNor.Droid
             {
                 string[] permissions =
                 {
-                Manifest.Permission.AccessWifiState
+                Manifest.Permission.AccessWifiState,
+                Manifest.Permission.AccessFineLocation
             };
 
                 foreach (string permission in permissions)
@@ -55,7 +56,7 @@ namespace telteNor.Droid
         {
             if (frequency >= 2412 && frequency <= 2484)
             {
-                return (frequency - 2412) / 5 + 1;
+                return frequency == 2484 ? 14 : (frequency - 2412) / 5 + 1;
             }
             else if (frequency >= 5170 && frequency <= 5825)
             {

@@ -18,7 +18,7 @@ namespace telteNor.Droid
                 {
                     foreach (var network in configuredNetworks)
                     {
-                        if (network.Ssid == "\"" + ssid + "\"")
+                        if (network.Ssid == "\"" + ssid + "\"" && wifiManager.ConnectionInfo?.SSID == network.Ssid)
                         {
                             wifiManager.Disconnect();
 

@@ -33,8 +33,9 @@ public partial class DeviceSearchPage : ContentPage
                 }
             }
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            await DisplayAlert("Error", $"Device search failed: {ex.Message}", "OK");
         }
     }
 }

@@ -82,7 +82,11 @@ public partial class ChargerConfigurationHomePage : ContentPage
             
             if (devicefound == true)
             {
-                await GetLocationAsync();
+                if (!await GetLocationAsync())
+                {
+                    SubmitButton.IsEnabled = true;
+                    return;
+                }
                 Alias = NameAlias.Text;
 
                 var clientAttributes = new { alias = Alias, latitude = Location.Latitude, longitude = Location.Longitude };

@@ -30,7 +30,11 @@ public partial class MQTTHomepage : ContentPage
             await UpdateLabels();
             await DisplayAlert("Connection Results!", "telteNorU:" + ErrorModels.telteNorUConnection + "\nEvthing:" + ErrorModels.EvThingConnection, "Okay");
         }
-        catch { }
+        catch (Exception ex)
+        {
+            MQTTButton.IsEnabled = true;
+            await DisplayAlert("Connection Results!", "Test failed: " + ex.Message, "Okay");
+        }
 
     }
 
@@ -55,6 +59,11 @@ public partial class MQTTHomepage : ContentPage
 
             MQTTButton.IsEnabled = true;
         }
-        catch { }
+        catch
+        {
+            telteNorULabel.Text = "telteNor Server : Failed";
+            EvThingLabel.Text = "EvThing Server : Failed";
+            MQTTButton.IsEnabled = true;
+        }
     }
 }

@@ -12,6 +12,9 @@ namespace pribeNor.Services.Bluetooth
             if (status != PermissionStatus.Granted)
                 status = await Permissions.RequestAsync<Permissions.LocationWhenInUse>();
 
+            if (status == PermissionStatus.Granted && await Permissions.CheckStatusAsync<Permissions.Bluetooth>() != PermissionStatus.Granted)
+                status = await Permissions.RequestAsync<Permissions.Bluetooth>();
+
             return status == PermissionStatus.Granted;
         }
     }

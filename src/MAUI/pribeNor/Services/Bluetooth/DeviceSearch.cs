@@ -25,7 +25,7 @@ namespace pribeNor.Services.Bluetooth
             try
             {
                 ErrorModels.BLESearch = "Searching...";
-                // Begär nödvändig platsbehörighet
+                // Begär nödvändig plats- och Bluetooth-behörighet
                 if (!await BluetoothPermissions.PermissionsGrantedAsync())
                 {
                     ErrorModels.BLESearch = "Local Permission Refused";
@@ -35,28 +35,38 @@ namespace pribeNor.Services.Bluetooth
                 // Initialisera och uppdatera Bluetooth-adaptern
                 _bluetoothAdapter = CrossBluetoothLE.Current.Adapter;
 
-                // Registrera event-hanterare för enhetens upptäckt
-                _bluetoothAdapter.DeviceDiscovered += (sender, foundBleDevice) =>
+                // Registrera event-hanterare för enhetens upptäckt, för den här sökningen
+                EventHandler<DeviceEventArgs> deviceDiscovered = (sender, foundBleDevice) =>
                 {
                     if (foundBleDevice.Device != null && !string.IsNullOrEmpty(foundBleDevice.Device.Name))
                     {
                         _gattDevices.Add(foundBleDevice.Device);
                     }
                 };
+                _bluetoothAdapter.DeviceDiscovered += deviceDiscovered;
 
-                _gattDevices.Clear();
-
-                // Starta enhetens skanning om den inte redan pågår
-                if (!_bluetoothAdapter.IsScanning)
+                try
                 {
-                    await _bluetoothAdapter.StartScanningForDevicesAsync(null, null, false, default);
+                    _gattDevices.Clear();
+
+                    // Starta enhetens skanning om den inte redan pågår
+                    if (!_bluetoothAdapter.IsScanning)
+                    {
+                        await _bluetoothAdapter.StartScanningForDevicesAsync(null, null, false, default);
+                    }
+                }
+                finally
+                {
+                    // Avregistrera event-hanteraren så att hanterare inte samlas på adaptern vid varje sökning
+                    _bluetoothAdapter.DeviceDiscovered -= deviceDiscovered;
                 }
 
-                // Lägg till redan anslutna enheter i den registrerade enhetslistan
+                // Lägg till redan anslutna enheter i den registrerade enhetslistan, om skanningen inte redan hittat dem
                 var alreadyConnectedDevices = _bluetoothAdapter.ConnectedDevices;
                 foreach (var device in alreadyConnectedDevices)
                 {
-                    _gattDevices.Add(device);
+                    if (!_gattDevices.Contains(device))
+                        _gattDevices.Add(device);
                 }
                 ErrorModels.BLESearch = "Device(s) found";
                 return _gattDevices.ToArray();
@@ -64,6 +74,8 @@ namespace pribeNor.Services.Bluetooth
             catch (Exception ex)
             {
                 Console.WriteLine(ex.ToString());
+                if (ErrorModels.BLESearch == "Searching...")
+                    ErrorModels.BLESearch = "Search failed";
                 return null;
             }
         }
