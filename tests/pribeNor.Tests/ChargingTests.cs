@@ -1,4 +1,6 @@
+using System.Text.RegularExpressions;
 using Microsoft.Maui.Devices;
+using Microsoft.Maui.Storage;
 using pribeNor.Models;
 
 namespace pribeNor.Tests;
@@ -65,11 +67,20 @@ public class ChargingTests
         Assert.True(AppRun.WaitScreen("Port 1, Status: Charging"));
         var transaction = run.Server.State.Transactions.Single();
         Assert.Equal("TAG123", transaction.IdTag);
+        Assert.True(WaitChargedKwh(1));
         Assert.True(AppRun.WaitScreen("#StopTransaction1 \"Stop Charge\"\n"));
         Phone.Tap("StopTransaction1");
         Assert.True(Phone.WaitUntil(() => !transaction.Open, TimeSpan.FromSeconds(10)));
         Assert.True(AppRun.WaitScreen("Port 1, Status: Finishing"));
         Assert.True(AppRun.WaitScreen("Port 1: " + transaction.Kwh.ToString(System.Globalization.CultureInfo.InvariantCulture) + " kWh", 15));
+
+        Phone.Tap("Pay");
+        Assert.True(AppRun.WaitScreen("[InitiatePayment]"));
+        Phone.Back();
+        Assert.True(AppRun.WaitScreen("#StartTransaction2 \"Start Charge\"\n"));
+        Phone.Tap("StartTransaction2");
+        Assert.True(AppRun.WaitScreen("Port 2, Status: Charging"));
+        Assert.True(WaitChargedKwh(2));
     }
 
     [Fact]
@@ -87,6 +98,13 @@ public class ChargingTests
         Assert.True(AppRun.WaitScreen("Transaction Success!"));
         var transaction = run.Server.State.Transactions.Single();
         Assert.Equal("string", transaction.IdTag);
+        Assert.True(AppRun.WaitScreen("#StopTransaction1 \"Stop Charge\"\n"));
+        var session = Preferences.Get("JWTToken", "");
+        Preferences.Set("JWTToken", "expired");
+        Phone.Tap("StopTransaction1");
+        run.WaitAlert("Error!");
+        Assert.DoesNotContain("ActivityIndicator", Phone.Screen());
+        Preferences.Set("JWTToken", session);
         Assert.True(AppRun.WaitScreen("#StopTransaction1 \"Stop Charge\"\n"));
         Phone.Tap("StopTransaction1");
         Assert.True(Phone.WaitUntil(() => !transaction.Open, TimeSpan.FromSeconds(10)));
@@ -116,5 +134,24 @@ public class ChargingTests
         Assert.True(AppRun.WaitScreen("Status Method: HTTP"));
         Assert.True(AppRun.WaitScreen("#StartTransaction1 \"Start Charge\"\n"));
         Assert.DoesNotContain("Port 2", Phone.Screen());
+        lock (run.Server.State.Gate)
+            run.Device("A4CF12B8E002").AccessToken = "renewed";
+        run.WaitAlert("Error!");
     }
+
+    [Fact]
+    public async Task AllChargePoints_WhenTheListCannotBeRead_SaysSo()
+    {
+        await using var run = await AppRun.StartAsync();
+        run.EnterEngineerMode();
+        Preferences.Set("JWTToken", "expired");
+
+        Phone.Tap("All ChargePoints");
+
+        Assert.Contains("Could not load the charge points!", run.WaitAlert("Error!"));
+    }
+
+    // The engineer terminal shows energy above zero for the port
+    static bool WaitChargedKwh(int port) =>
+        Phone.WaitUntil(() => Regex.IsMatch(Phone.Screen(), $@"Port {port}: [\d.]*[1-9][\d.]* kWh"), TimeSpan.FromSeconds(25));
 }

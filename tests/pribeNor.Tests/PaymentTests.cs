@@ -47,4 +47,18 @@ public class PaymentTests
         var order = Assert.Single(run.Pay.Orders);
         Assert.Equal((1250L, "EUR", "test-payee"), (order.Amount, order.Currency, order.PayeeId));
     }
+
+    [Theory]
+    [InlineData(AppRun.PayToken, 1, 0)]
+    [InlineData("", 0, 1)]
+    public async Task PaymentViewModel_MadeWithoutAService_PaysOrAlertsTheFailure(string token, int orders, int alerts)
+    {
+        await using var run = await AppRun.StartAsync(payToken: token);
+        var viewModel = new PaymentViewModel { Amount = 1m };
+
+        await Phone.Invoke(() => viewModel.ProcessSwishPaymentCommand.ExecuteAsync(null));
+
+        Assert.Equal(orders, run.Pay.Orders.Count);
+        Assert.Equal(alerts, Phone.Alerts.Count(alert => alert.Title == "Error!"));
+    }
 }

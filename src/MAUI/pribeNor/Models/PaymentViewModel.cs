@@ -10,7 +10,7 @@ namespace pribeNor.Models.ViewModels
 {
     public partial class PaymentViewModel : ObservableObject
     {
-        private SwedbankPayService _swedbankPayService;
+        private SwedbankPayService _swedbankPayService = new SwedbankPayService();
 
         [ObservableProperty]
         private decimal amount;
@@ -41,8 +41,9 @@ namespace pribeNor.Models.ViewModels
             {
                 await _swedbankPayService.InitiateSwishPaymentAsync(Amount, Currency);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                await Application.Current.MainPage.DisplayAlert("Error!", "Payment failed!\n" + ex.Message, "OK");
             }
         }
     }

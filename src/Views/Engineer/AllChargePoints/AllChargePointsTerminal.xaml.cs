@@ -21,7 +21,7 @@ public partial class AllChargePointsTerminal : ContentPage
 
     public async Task<bool> onDisplayAlertCancel(String title, String message)
     {
-        bool answer = await DisplayAlert("telteNorApp", "Setting Timeout As Cancel", "Confirm");
+        bool answer = await DisplayAlert(title, message, "Confirm");
         return answer;
     }
 
@@ -57,6 +57,7 @@ public partial class AllChargePointsTerminal : ContentPage
         }
         catch (Exception)
         {
+            await DisplayAlert("Error!", "Could not load the device!\nTry again later!", "OK");
         }
     }
 

@@ -71,6 +71,7 @@ public partial class AllChargingPointsPage : ContentPage
         }
         catch (Exception error)
         {
+            await DisplayAlert("Error!", "Could not load the charge points!\nTry again later!", "OK");
             return;
         }
     }

@@ -124,6 +124,7 @@ public class MQTTService
         try
         {
             
+            _cts?.Cancel(); // Stops a polling that was not stopped before
             _cts = new CancellationTokenSource();
 
             var port1Task = Port1Status(DeviceName, _cts.Token);
@@ -146,7 +147,7 @@ public class MQTTService
         ServerConnectionModels ConnectionModels = new ServerConnectionModels();
 
         var mqttFactory = new MqttFactory();
-        IMqttClient mqttClient = mqttFactory.CreateMqttClient();
+        using IMqttClient mqttClient = mqttFactory.CreateMqttClient();
         MqttClientOptions mqttClientOptions = new MqttClientOptionsBuilder()
         .WithTcpServer(ConnectionModels.EvThing)
         .WithCredentials(ConnectionModels.MQTTUsername, ConnectionModels.MQTTPassword)
@@ -161,7 +162,7 @@ public class MQTTService
         
         bool messageReceived = false;
 
-        mqttClient.ApplicationMessageReceivedAsync += e =>
+        Func<MqttApplicationMessageReceivedEventArgs, Task> portMessageReceived = e =>
         {
             if (e.ApplicationMessage.Topic == $"Belrolio/{DeviceName}/port1/ocpp_status")
             {
@@ -169,6 +170,7 @@ public class MQTTService
             }
             return Task.CompletedTask;
         };
+        mqttClient.ApplicationMessageReceivedAsync += portMessageReceived;
 
 
 
@@ -201,14 +203,7 @@ public class MQTTService
                 ChargePointTerminalModel.MQTTConnection = "true";
             }
 
-            mqttClient.ApplicationMessageReceivedAsync -= e =>
-            {
-                if (e.ApplicationMessage.Topic == $"Belrolio/{DeviceName}/port1/ocpp_status")
-                {
-                    messageReceived = true; // Mark as received, even though payload might be empty
-                }
-                return Task.CompletedTask;
-            };
+            mqttClient.ApplicationMessageReceivedAsync -= portMessageReceived;
 
 
             // Wait until the subscription is cancelled
@@ -234,7 +229,7 @@ public class MQTTService
         ServerConnectionModels ConnectionModels = new ServerConnectionModels();
 
         var mqttFactory = new MqttFactory();
-        IMqttClient mqttClient = mqttFactory.CreateMqttClient();
+        using IMqttClient mqttClient = mqttFactory.CreateMqttClient();
         MqttClientOptions mqttClientOptions = new MqttClientOptionsBuilder()
         .WithTcpServer(ConnectionModels.EvThing)
         .WithCredentials(ConnectionModels.MQTTUsername, ConnectionModels.MQTTPassword)
@@ -249,7 +244,7 @@ public class MQTTService
 
         bool messageReceived = false;
 
-        mqttClient.ApplicationMessageReceivedAsync += e =>
+        Func<MqttApplicationMessageReceivedEventArgs, Task> portMessageReceived = e =>
         {
             if (e.ApplicationMessage.Topic == $"Belrolio/{DeviceName}/port2/ocpp_status")
             {
@@ -257,6 +252,7 @@ public class MQTTService
             }
             return Task.CompletedTask;
         };
+        mqttClient.ApplicationMessageReceivedAsync += portMessageReceived;
 
 
 
@@ -289,14 +285,7 @@ public class MQTTService
                 ChargePointTerminalModel.Port2exists = "true";
             }
 
-            mqttClient.ApplicationMessageReceivedAsync -= e =>
-            {
-                if (e.ApplicationMessage.Topic == $"Belrolio/{DeviceName}/port2/ocpp_status")
-                {
-                    messageReceived = true; // Mark as received, even though payload might be empty
-                }
-                return Task.CompletedTask;
-            };
+            mqttClient.ApplicationMessageReceivedAsync -= portMessageReceived;
 
 
             // Wait until the subscription is cancelled

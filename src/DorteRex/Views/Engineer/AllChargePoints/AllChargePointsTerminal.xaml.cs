@@ -52,6 +52,7 @@ public partial class AllChargePointsTerminal : ContentPage
         mainGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
         mainGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
         mainGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
+        mainGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
 
         DeviceName = new Label { Text = "",  Style = (Style)Resources["SectionLabelStyle"] };
         mainGrid.Children.Add(DeviceName);
@@ -194,6 +195,7 @@ public partial class AllChargePointsTerminal : ContentPage
         PayButton.Clicked += OnPayWithSwishButtonClicked;
 
         mainGrid.Children.Add(PayButton);
+        Grid.SetRow(PayButton, 6);
 
         LoadingOverlay = new Grid
         {

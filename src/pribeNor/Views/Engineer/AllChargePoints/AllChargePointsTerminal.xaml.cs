@@ -68,6 +68,7 @@ public partial class AllChargePointsTerminal : ContentPage
         TransactionStatus.Text = Status;
         ChargePointTerminalModel.Port1Status = "Loading..";
         ChargePointTerminalModel.Port2Status = "Loading..";
+        ButtonUpdateTimerCancellationToken = new CancellationTokenSource(); // The last one was cancelled when the page disappeared
         CheckForStatusMethod(ButtonUpdateTimerCancellationToken.Token);
         StatusCheck();
         StopLoops = false;
@@ -143,7 +144,14 @@ public partial class AllChargePointsTerminal : ContentPage
                 await Task.Delay(1000, cancellationToken);
             }
         }
-        catch{}
+        catch (TaskCanceledException)
+        {
+            // The page disappeared
+        }
+        catch (Exception)
+        {
+            await DisplayAlert("Error!", "Could not read the port statuses!\nLeave the terminal and open it again!", "OK");
+        }
 
     }
     private async void ButtonUpdate()
@@ -244,7 +252,7 @@ public partial class AllChargePointsTerminal : ContentPage
             try
             {
                 string accesstoken = await httpService.GetAccessToken(device.Id);
-                if (((StartTransaction1).IsEnabled == false) && ChargePointTerminalModel.Port1Status != "Charging")
+                if (((StartTransaction1).IsEnabled == false) || ChargePointTerminalModel.Port1Status == "Charging")
                 {
                     string TransactionId = (await httpService.GetAttributes(accesstoken, ChargePointTerminalModel.PortTransactionId1))[1];
                     var data = new
@@ -266,7 +274,7 @@ public partial class AllChargePointsTerminal : ContentPage
                     }
                     Port1KwH = "0.00";
                 }
-                if (StartTransaction2.IsEnabled == false && ChargePointTerminalModel.Port2Status != "Charging")
+                if (StartTransaction2.IsEnabled == false || ChargePointTerminalModel.Port2Status == "Charging")
                 {
                     string TransactionId2 = (await httpService.GetAttributes(accesstoken, ChargePointTerminalModel.PortTransactionId2))[1];
                     var data2 = new
@@ -355,6 +363,9 @@ public partial class AllChargePointsTerminal : ContentPage
         }
         catch (Exception ex)
         {
+            ButtonPressed = false;
+            StopLoading1.IsRunning = false;
+            StopLoading1.IsVisible = false;
             await DisplayAlert("Error!", "Fatal error\nTry again later!\nCheck transaction text bellow buttons for error code!", "OK");
         }
     }
@@ -405,6 +416,9 @@ public partial class AllChargePointsTerminal : ContentPage
         }
         catch (Exception ex)
         {
+            ButtonPressed = false;
+            StopLoading2.IsRunning = false;
+            StopLoading2.IsVisible = false;
             await DisplayAlert("Error!", "Fatal error\nTry again later!\nCheck transaction text bellow buttons for error code!", "OK");
         }
     }

@@ -42,6 +42,7 @@ public partial class AllChargePointsTerminal
             }
             catch (Exception)
             {
+                await this.DisplayAlert("Error!", "Fatal error\nTry again later!\nCheck transaction text bellow buttons for error code!", "OK");
             }
             this.ButtonPressed = false;
             this.ButtonUpdate();
@@ -61,13 +62,14 @@ public partial class AllChargePointsTerminal
             this.ButtonPressed = true;
             this.StartLoading2.IsRunning = true;
             this.StartLoading2.IsVisible = true;
-            var transaction = await this.httpService.GetLatestTransaction(this.device.Name, 2);
             try
             {
+                var transaction = await this.httpService.GetLatestTransaction(this.device.Name, 2);
                 await this.CombinedButtonMethod(2, "RemoteStopTransaction", transaction);
             }
             catch (Exception)
             {
+                await this.DisplayAlert("Error!", "Fatal error\nTry again later!\nCheck transaction text bellow buttons for error code!", "OK");
             }
             this.ButtonPressed = false;
             this.ButtonUpdate();
