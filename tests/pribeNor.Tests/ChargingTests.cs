@@ -48,23 +48,13 @@ public class ChargingTests
         Phone.Tap("StopTransaction2");
         run.WaitAlert("Finished!");
         Assert.False(run.Server.State.Transactions.Single().Open);
-    }
 
-    [Fact]
-    public async Task UserTerminal_ATimedOutStart_DoesNotConfirmTheNextCommand()
-    {
-        await using var run = await AppRun.StartAsync();
-        run.Login("bob", "bob-pass");
-        Assert.True(AppRun.WaitScreen("charge_points/A4CF12B8E003"));
-        Phone.Tap("charge_points/A4CF12B8E003");
-        Assert.True(AppRun.WaitScreen("#StartTransaction1 \"Start Charge\"\n"));
+        // A start that times out does not confirm the next command
         var charger = run.Device("A4CF12B8E003");
         lock (run.Server.State.Gate)
             charger.Active = false;
-
         Phone.Tap("StartTransaction1");
         run.WaitAlert("Timedout!", 40);
-
         lock (run.Server.State.Gate)
             charger.Active = true;
         var transaction = run.Server.Chargers.Start(charger, 1, "TAG1");
@@ -73,7 +63,7 @@ public class ChargingTests
             charger.Active = false;
         Phone.Tap("StopTransaction1");
         Thread.Sleep(3000);
-        Assert.DoesNotContain(Phone.Alerts, a => a.Title == "Finished!");
+        Assert.Single(Phone.Alerts, a => a.Title == "Finished!");
         Assert.True(transaction.Open);
     }
 
