@@ -112,9 +112,5 @@ namespace pribeNor
             }
 
         }
-        protected override void OnPropertyChanged([CallerMemberName] string propertyName = null)
-        {
-            base.OnPropertyChanged(propertyName);
-        }
     }
 }

@@ -31,6 +31,7 @@ sealed class AppRun : IAsyncDisposable
             Pay = await SwedbankPayStandIn.StartAsync("http://127.0.0.1:0", PayToken),
         };
         Phone.PermissionsGranted = true;
+        Phone.RefusedPermissions.Clear();
         Phone.Location = null;
         Plugin.BLE.BluetoothRadio.InRange.Clear();
         Phone.Start(typeof(App).Assembly, new Dictionary<string, string>

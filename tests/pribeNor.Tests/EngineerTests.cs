@@ -74,12 +74,8 @@ public class EngineerTests
         Phone.Back();
         Phone.PermissionsGranted = true;
         Phone.RefusedPermissions.Add(nameof(Permissions.Bluetooth));
-        try
-        {
-            Phone.Tap("BLE");
-            Assert.True(AppRun.WaitScreen("#BLESearchLabel \"Local Permission Refused\""));
-        }
-        finally { Phone.RefusedPermissions.Clear(); }
+        Phone.Tap("BLE");
+        Assert.True(AppRun.WaitScreen("#BLESearchLabel \"Local Permission Refused\""));
     }
 
     [Fact]
