@@ -33,13 +33,10 @@ public partial class AllChargePointsTerminal : ContentPage
 
     public void LabelStatusOverlay(String name)
     {
-        ((Action)(() =>
-        {
-            Label label = new Label();
-            label.PropertyChanged += UpdateSubscription;
-            ConnectingLbl.Text = "Connected to " + name;
-            label.Text = "Connected to " + name;
-        }))();
+        Label label = new Label();
+        label.PropertyChanged += UpdateSubscription;
+        ConnectingLbl.Text = "Connected to " + name;
+        label.Text = "Connected to " + name;
     }
 
     public void UpdateSubscription(Object sender, PropertyChangedEventArgs e)

@@ -1,6 +1,7 @@
 using Microsoft.Maui.Controls;
 using System;
 using System.Threading.Tasks;
+using pribeNor.Models;
 
 namespace pribeNor.Views.Engineer.AllChargePoints;
 
@@ -10,7 +11,7 @@ public partial class AllChargePointsTerminal
     {
         try
         {
-            this.port1status = global::pribeNor.Models.ChargePointTerminalModel.Port1Status;
+            this.port1status = ChargePointTerminalModel.Port1Status;
         }
         catch
         {
@@ -18,7 +19,7 @@ public partial class AllChargePointsTerminal
         }
         try
         {
-            this.port2status = global::pribeNor.Models.ChargePointTerminalModel.Port2Status;
+            this.port2status = ChargePointTerminalModel.Port2Status;
         }
         catch
         {

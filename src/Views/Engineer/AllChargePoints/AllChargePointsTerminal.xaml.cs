@@ -252,7 +252,7 @@ public partial class AllChargePointsTerminal : ContentPage
             try
             {
                 string accesstoken = await httpService.GetAccessToken(device.Id);
-                if (((StartTransaction1).IsEnabled == false) || ChargePointTerminalModel.Port1Status == "Charging")
+                if (StartTransaction1.IsEnabled == false || ChargePointTerminalModel.Port1Status == "Charging")
                 {
                     string TransactionId = (await httpService.GetAttributes(accesstoken, ChargePointTerminalModel.PortTransactionId1))[1];
                     var data = new
