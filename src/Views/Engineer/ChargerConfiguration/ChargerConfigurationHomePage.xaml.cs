@@ -90,9 +90,9 @@ public partial class ChargerConfigurationHomePage : ContentPage
                 Alias = NameAlias.Text;
 
                 var clientAttributes = new { alias = Alias, latitude = Location.Latitude, longitude = Location.Longitude };
-                var CALR = await HTTPService.PostClientSideAttributesAsync(AccessToken, clientAttributes);
+                var attributesPosted = await HTTPService.PostClientSideAttributesAsync(AccessToken, clientAttributes);
 
-                if (CALR.Equals(true))
+                if (attributesPosted.Equals(true))
                 {
                     await DisplayAlert("Result SUCCESS", $"Attributes POSTED!\nAlias: {Alias}, Latitude: {Location.Latitude}, Longitude: {Location.Longitude}", "OK");
                 }
