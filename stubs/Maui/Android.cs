@@ -26,7 +26,7 @@ namespace Android.OS
 {
     public class Bundle { }
 
-    public enum BuildVersionCodes { Tiramisu = 33 }
+    public enum BuildVersionCodes { M = 23, Tiramisu = 33 }
 
     public static class Build
     {

@@ -16,7 +16,7 @@ namespace telteNor.Droid
     {
         public WiFiInfoDetails GetWiFiInfo()
         {
-            if ((int)Build.VERSION.SdkInt >= 23)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
             {
                 string[] permissions =
                 {
