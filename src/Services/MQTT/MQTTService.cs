@@ -28,10 +28,10 @@ public class MQTTService
     public async Task TestMQTT()
     {
         ErrorModels errorModels = new ErrorModels();
-        HTTPService hTTPService = new HTTPService();
+        HTTPService httpService = new HTTPService();
         try
         {
-            var devices = await hTTPService.GetAllActiveDevices();
+            var devices = await httpService.GetAllActiveDevices();
             bool found = false;
             foreach (HTTP.DeviceInfo device in devices)
             {

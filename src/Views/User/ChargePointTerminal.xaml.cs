@@ -338,23 +338,23 @@ public partial class ChargePointTerminal : ContentPage
     private async Task CombinedButtonMethod(int Port, string Method, dynamic Parameters)
     {
         var cancellationTokenSource = new CancellationTokenSource();
-        var task1 = StartCountdownAsync(30, cancellationTokenSource.Token);
-        var task2 = CheckRPCConfirmationPeriodically(Port, Method, cancellationTokenSource);
+        var countdownTask = StartCountdownAsync(30, cancellationTokenSource.Token);
+        var rpcConfirmationTask = CheckRPCConfirmationPeriodically(Port, Method, cancellationTokenSource);
         try
         {
             string Result = await httpService.SendRpcCommandAsync(device.Id, Method, Parameters);
             Status = $"Transaction: {Result}({Method}(Port {Port}))";
             // Task.Any으로 첫 번째 완료된 Task의 결과를 확인
-            await Task.WhenAny(task1, task2);
+            await Task.WhenAny(countdownTask, rpcConfirmationTask);
             cancellationTokenSource.Cancel();
 
             RPCConfirmation = false;
 
-            if (task1.IsCompletedSuccessfully)
+            if (countdownTask.IsCompletedSuccessfully)
             {
                 await DisplayAlert("Timedout!", "Call timed out (30sec)\nCheck transaction text bellow buttons for error code!", "OK");
             }
-            else if (task2.IsCompletedSuccessfully)
+            else if (rpcConfirmationTask.IsCompletedSuccessfully)
             {
                 if (Method == "RemoteStartTransaction")
                 {
